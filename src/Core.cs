@@ -1,3 +1,6 @@
+// The loader creates the mod that this attribute names.
+[assembly: MelonLoader.MelonInfo(typeof(LaundryApp.Core), "LaundryApp", "1.0.0")]
+
 namespace LaundryApp;
 
 using MelonLoader;
@@ -6,7 +9,6 @@ using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.UI.Phone;
 using System.Collections;
 using Il2CppScheduleOne.UI;
-using Il2CppScheduleOne.PlayerScripts;
 
 public class Core : MelonMod
 {

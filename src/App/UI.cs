@@ -5,8 +5,6 @@ using System;
 using System.Reflection;
 using MelonLoader;
 using LaundryApp.App;
-using LaundryApp.Business;
-using LaundryApp.Operation;
 using Il2CppScheduleOne.UI.Phone;
 using Il2CppScheduleOne.DevUtilities;
 
