@@ -1,5 +1,6 @@
 namespace LaundryApp;
 
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Il2CppScheduleOne.Property;
@@ -45,14 +46,9 @@ public partial class LaundryApp
         _businessView.RefreshBusinessList();
         UpdateBalanceSummary();
 
-        var owned = Business.OwnedBusinesses;
-        int ownedCount = owned?.Count ?? 0;
-        bool ownedChanged = ownedCount != _ownedBusinesses.Count;
-        for (int i = 0; !ownedChanged && i < ownedCount; i++)
-        {
-            ownedChanged = owned[i] != _ownedBusinesses[i];
-        }
-        if (ownedChanged)
+        // Compared without null entries, the way PopulateBusinessDropdown fills _ownedBusinesses.
+        var owned = Business.OwnedBusinesses?.Where(b => b != null) ?? Enumerable.Empty<Business>();
+        if (!_ownedBusinesses.SequenceEqual(owned))
         {
             PopulateBusinessDropdown();
         }
