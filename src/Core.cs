@@ -16,6 +16,7 @@ public class Core : MelonMod
 
     private bool _initialized = false;
     private LaundryApp _laundryApp;
+    private object _initializeRoutine;
 
     public override void OnInitializeMelon()
     {
@@ -31,6 +32,9 @@ public class Core : MelonMod
         if (sceneName == "Menu")
         {
             _initialized = false;
+            // A Main load whose phone UI never appeared leaves its wait running; a later Main
+            // starts its own.
+            if (_initializeRoutine != null) MelonCoroutines.Stop(_initializeRoutine);
             _laundryApp?.Cleanup();
             _laundryApp = null;
             return;
@@ -40,7 +44,7 @@ public class Core : MelonMod
             // Set before the coroutine starts, so a repeated Main load event cannot start a second
             // initialization.
             _initialized = true;
-            MelonCoroutines.Start(InitializeLaundryApp());
+            _initializeRoutine = MelonCoroutines.Start(InitializeLaundryApp());
         }
     }
 
@@ -65,8 +69,9 @@ public class Core : MelonMod
         try
         {
             LoggerInstance.Msg("Core: phone UI ready, creating app");
-            _laundryApp = new LaundryApp();
-            _laundryApp.Initialize();
+            var laundryApp = new LaundryApp();
+            laundryApp.Initialize();
+            _laundryApp = laundryApp;
             LoggerInstance.Msg("Core: initialized successfully");
         }
         catch (System.Exception e)

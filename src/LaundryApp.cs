@@ -25,8 +25,10 @@ public partial class LaundryApp
     private bool _isOpen;
     private bool _wasPhoneOpen;
     private float _lastRefreshTime;
-    private System.Action _onMinutePassCallback;
+    private Il2CppSystem.Action _onMinutePassCallback;
     private Il2CppSystem.Action _onSleepStartCallback;
+    private Il2CppSystem.Action _closeAppsCallback;
+    private GameInput.ExitDelegate _exitListener;
     private int _minutePassCount;
     private bool _wasSleepInProgress;
     private bool _autoLaunderedThisSleep;
@@ -69,11 +71,15 @@ public partial class LaundryApp
         _ui.OperationsView?.BusinessDropdown?.onValueChanged.AddListener((UnityAction<int>)(System.Action<int>)OnBusinessDropdownChanged);
         _ui.OperationsView?.MaxButton?.onClick.AddListener((UnityAction)(System.Action)OnMaxButtonClicked);
 
-        GameInput.RegisterExitListener((GameInput.ExitDelegate)(System.Action<Il2CppScheduleOne.ExitAction>)OnExitAction, 1);
+        // Both converted delegates are kept so Cleanup removes the same instances; converting
+        // again makes a new Il2Cpp delegate that matches nothing.
+        _exitListener = (GameInput.ExitDelegate)(System.Action<Il2CppScheduleOne.ExitAction>)OnExitAction;
+        GameInput.RegisterExitListener(_exitListener, 1);
 
         if (PlayerSingleton<Phone>.InstanceExists)
         {
-            PlayerSingleton<Phone>.Instance.closeApps += (Il2CppSystem.Action)(System.Action)Close;
+            _closeAppsCallback = (Il2CppSystem.Action)(System.Action)Close;
+            PlayerSingleton<Phone>.Instance.closeApps += _closeAppsCallback;
         }
     }
 
@@ -150,9 +156,10 @@ public partial class LaundryApp
         // null so they can be subscribed again later.
         if (_onMinutePassCallback == null && NetworkSingleton<TimeManager>.InstanceExists)
         {
-            // Kept in a field because Cleanup has to remove the same delegate instance it added.
-            _onMinutePassCallback = () => OnMinutePass();
-            NetworkSingleton<TimeManager>.Instance.onMinutePass += (Il2CppSystem.Action)_onMinutePassCallback;
+            // Kept in a field, converted, because Cleanup has to remove the same delegate instance
+            // it added.
+            _onMinutePassCallback = (Il2CppSystem.Action)(System.Action)(() => OnMinutePass());
+            NetworkSingleton<TimeManager>.Instance.onMinutePass += _onMinutePassCallback;
             if (Settings.DebugLogging.Value)
             {
                 Core.Instance.LoggerInstance.Msg("auto-launder: subscribed to onMinutePass");
@@ -560,12 +567,13 @@ public partial class LaundryApp
         // remove closeApps subscription to prevent stale reference after cleanup
         if (PlayerSingleton<Phone>.InstanceExists)
         {
-            PlayerSingleton<Phone>.Instance.closeApps -= (Il2CppSystem.Action)(System.Action)Close;
+            PlayerSingleton<Phone>.Instance.closeApps -= _closeAppsCallback;
         }
+        GameInput.DeregisterExitListener(_exitListener);
 
         if (_onMinutePassCallback != null && NetworkSingleton<TimeManager>.InstanceExists)
         {
-            NetworkSingleton<TimeManager>.Instance.onMinutePass -= (Il2CppSystem.Action)_onMinutePassCallback;
+            NetworkSingleton<TimeManager>.Instance.onMinutePass -= _onMinutePassCallback;
             if (Settings.DebugLogging.Value)
             {
                 Core.Instance.LoggerInstance.Msg("auto-launder: unsubscribed from onMinutePass");

@@ -259,6 +259,8 @@ namespace Il2CppScheduleOne
 
         public static void RegisterExitListener(ExitDelegate listener, int priority = 0) => s_exitListeners.Add((priority, listener));
 
+        public static void DeregisterExitListener(ExitDelegate listener) => s_exitListeners.RemoveAll(entry => entry.Listener == listener);
+
         /// <summary>The player presses Escape: listeners hear it from the highest priority down, sharing one ExitAction.</summary>
         public static void PressEscape()
         {

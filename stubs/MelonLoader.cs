@@ -114,6 +114,8 @@ namespace MelonLoader
             if (MelonLoaderHost.Step(routine)) Running.Add(routine);
             return routine;
         }
+
+        public static void Stop(object coroutineToken) => Running.Remove(coroutineToken as IEnumerator);
     }
 
     /// <summary>The loader's part: loads mods, passes scene loads on to them and runs the frame loop.</summary>

@@ -1,6 +1,7 @@
 using Il2CppScheduleOne;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.Persistence;
+using Il2CppScheduleOne.Property;
 using Il2CppScheduleOne.UI.Phone;
 using UnityEngine;
 using Xunit;
@@ -38,6 +39,22 @@ public class RuleTests : GameTest
         Phone.ActiveApp = Game.Find("LaundryAppIcon");
         Tap("LaundryAppIcon");
         Assert.False(IsAppOpen);
+    }
+
+    [Fact]
+    public void ANullBusinessGetsNoRowAndTheRowsAfterItKeepTheirOwnBusiness()
+    {
+        Business.OwnedBusinesses.Add(null);
+        Game.Own(1000, "Laundromat").StartLaunderingOperation(200, 0);
+        var carWash = Game.Own(2000, "Car Wash");
+        OpenApp();
+        Assert.Null(Game.Find(Rows + "Error"));
+        carWash.StartLaunderingOperation(500, 0);
+        Frames(2);
+        Assert.Equal("$200", TextAt(Rows + "Business_0/Operation_0/AmountText"));
+        Assert.Equal("$500", TextAt(Rows + "Business_1/Operation_0/AmountText"));
+        Tap(Rows + "Business_1/BusinessInfo");
+        Assert.Equal("Car Wash", Dropdown.captionText.text);
     }
 
     [Theory]

@@ -107,16 +107,16 @@ public class BusinessView
     private void UpdateOrRebuildBusinesses(Il2CppSystem.Collections.Generic.List<Business> ownedBusinesses)
     {
         var needsReposition = false;
+        var rowIndex = 0;
 
-        for (var businessIndex = 0; businessIndex < ownedBusinesses.Count; businessIndex++)
+        for (var ownedIndex = 0; ownedIndex < ownedBusinesses.Count; ownedIndex++)
         {
-            var business = ownedBusinesses[businessIndex];
+            var business = ownedBusinesses[ownedIndex];
             if (business == null) continue;
 
-            // Assumes the cache lines up index for index with ownedBusinesses; NeedsFullRebuild
-            // guarantees equal counts first. A null business skipped in RenderBusinessListCached
-            // leaves the cache shorter than the owned list, so a later index can run past its end
-            // and the exception lands in RefreshBusinessList's catch.
+            // RenderBusinessListCached builds no row for a null business, so rows are counted
+            // apart from the owned index; NeedsFullRebuild guarantees equal owned counts first.
+            var businessIndex = rowIndex++;
             var cachedBusiness = _cachedBusinesses[businessIndex];
 
             var currentOperationCount = CountValidOperations(business.LaunderingOperations);
@@ -326,7 +326,9 @@ public class BusinessView
             var business = ownedBusinesses[i];
             if (business == null) continue;
 
-            var cached = BuildSingleBusiness(i, business);
+            // Rows are numbered without the null businesses, as the dropdown lists them, so a
+            // row's index is also its dropdown index.
+            var cached = BuildSingleBusiness(_cachedBusinesses.Count, business);
             _cachedBusinesses.Add(cached);
 
             var rect = cached.Root.GetComponent<RectTransform>();
