@@ -39,7 +39,7 @@ public partial class LaundryApp
     private float _lastAddButtonClickTime = -2f;
 
     private readonly List<Business> _ownedBusinesses = new();
-    private readonly Sprite _autoLaunderIcon = App.BusinessView.LoadEmbeddedSprite("autoicon.png");
+    private readonly Sprite _autoLaunderIcon = App.BusinessView.LoadEmbeddedSprite(App.Constants.AUTO_ICON_FILENAME);
 
     public LaundryApp()
     {
@@ -125,7 +125,7 @@ public partial class LaundryApp
         int maxAmount = GetMaxLaunderAmount(businessIndex);
         // Below 100 the field is left unchanged, because starting an operation rejects anything
         // under 100.
-        if (maxAmount >= 100)
+        if (maxAmount >= App.Constants.MIN_LAUNDER_AMOUNT)
         {
             view.AmountInput.text = maxAmount.ToString();
         }
@@ -284,7 +284,7 @@ public partial class LaundryApp
                 int amount = Mathf.FloorToInt(Mathf.Min(available, playerCash));
 
                 // Amounts under 100 are skipped, the same minimum a manual launder requires.
-                if (amount < 100)
+                if (amount < App.Constants.MIN_LAUNDER_AMOUNT)
                 {
                     debugParts?.Add($"{business.PropertyName}(avail=${available:F0})");
                     continue;
@@ -372,7 +372,7 @@ public partial class LaundryApp
         // bank balance
         if (_ui.BalanceText != null)
         {
-            _ui.BalanceText.text = $"<color=#4CBFFF>${onlineBalance:N0}</color>";
+            _ui.BalanceText.text = $"<color={App.Constants.COLOR_ONLINE_BALANCE_BLUE}>${onlineBalance:N0}</color>";
         }
 
         // estimated balance after pending operations complete
@@ -411,7 +411,7 @@ public partial class LaundryApp
                 // Assumes every pending amount is paid into the bank in full;
                 // CompleteOperationPatch credits op.amount at a rate of 1.
                 float estimated = onlineBalance + pendingProfit;
-                string pendingHex = "#5EFF5E";
+                string pendingHex = App.Constants.COLOR_LIGHT_GREEN;
                 _ui.ExpectedBalanceText.text = $"{timeLeft} <color={pendingHex}>» ${estimated:N0}</color>";
             }
             else
@@ -449,7 +449,7 @@ public partial class LaundryApp
 
         Business business = _ownedBusinesses[businessIndex];
 
-        if (!int.TryParse(view.AmountInput.text, out int amount) || amount < 100)
+        if (!int.TryParse(view.AmountInput.text, out int amount) || amount < App.Constants.MIN_LAUNDER_AMOUNT)
         {
             Core.Instance.LoggerInstance.Warning("invalid amount");
             return;

@@ -32,8 +32,8 @@ public class BusinessView
         _businessListContainer = businessListContainer ?? throw new ArgumentNullException(nameof(businessListContainer));
         _circleSprite = circleSprite ?? throw new ArgumentNullException(nameof(circleSprite));
         _onBusinessClicked = onBusinessClicked;
-        _pauseSprite = LoadEmbeddedSprite("pauseicon.png");
-        _autoSprite = LoadEmbeddedSprite("autoicon.png");
+        _pauseSprite = LoadEmbeddedSprite(Constants.PAUSE_ICON_FILENAME);
+        _autoSprite = LoadEmbeddedSprite(Constants.AUTO_ICON_FILENAME);
         _cachedBusinesses = [];
     }
 
@@ -231,7 +231,7 @@ public class BusinessView
     {
         // Sin over [-1,1] is mapped to [0,1] and then to alpha 0.3..1. At Time.time*4 one pulse
         // lasts about 1.57 seconds. This is meant to be called every frame.
-        var alpha = Mathf.Lerp(0.3f, 1f, (Mathf.Sin(Time.time * 4) + 1) * 0.5f);
+        var alpha = Mathf.Lerp(Constants.PAUSE_PULSE_MIN_ALPHA, 1f, (Mathf.Sin(Time.time * Constants.PAUSE_PULSE_SPEED) + 1) * 0.5f);
 
         for (var i = 0; i < _cachedBusinesses.Count; i++)
         {
@@ -247,7 +247,7 @@ public class BusinessView
         {
             var cached = _cachedBusinesses[i];
             if (cached.AutoIcon is { activeSelf: true } && cached.AutoIconRect != null)
-                cached.AutoIconRect.Rotate(0f, 0f, -50f * Time.deltaTime);
+                cached.AutoIconRect.Rotate(0f, 0f, -Constants.AUTO_ICON_ROTATE_SPEED * Time.deltaTime);
         }
     }
 
@@ -281,8 +281,8 @@ public class BusinessView
         rect.anchoredPosition = new Vector2(0, -60);
 
         var text = _noBusinessesMessage.AddComponent<Text>();
-        text.text = "No businesses available";
-        text.fontSize = 34;
+        text.text = Constants.NO_BUSINESSES_MESSAGE;
+        text.fontSize = Constants.MESSAGE_FONT_SIZE;
         text.alignment = TextAnchor.MiddleCenter;
         text.color = Color.white;
         text.font = Constants.ArialFont;
@@ -305,7 +305,7 @@ public class BusinessView
 
         var text = errorObj.AddComponent<Text>();
         text.text = "Error: " + errorMessage;
-        text.fontSize = 34;
+        text.fontSize = Constants.MESSAGE_FONT_SIZE;
         text.alignment = TextAnchor.MiddleCenter;
         text.color = Color.red;
         text.font = Constants.ArialFont;
@@ -388,11 +388,11 @@ public class BusinessView
 
         // Height accumulates downward: 106 for the info header, then 6 gap, then 50 per operation
         // or placeholder, then 14 bottom padding. One operation gives 106+6+50+14 = 176.
-        height += 6f;
+        height += Constants.OPERATIONS_TOP_SPACING;
 
         var operations = business.LaunderingOperations;
         var operationsList = CreateOperationsListCached(operations, businessObj, ref height);
-        height += 14f;
+        height += Constants.BUSINESS_SPACING;
 
         businessRect.sizeDelta = new Vector2(0, height);
 
@@ -470,12 +470,12 @@ public class BusinessView
         rect.anchorMin = new Vector2(0, 1);
         rect.anchorMax = new Vector2(1, 1);
         rect.pivot = new Vector2(0.5f, 1);
-        rect.sizeDelta = new Vector2(0, 50);
-        rect.anchoredPosition = new Vector2(0, -8);
+        rect.sizeDelta = new Vector2(0, Constants.BUSINESS_NAME_HEIGHT);
+        rect.anchoredPosition = new Vector2(0, -Constants.BUSINESS_INFO_PADDING);
 
         var text = nameObj.AddComponent<Text>();
         text.text = propertyName;
-        text.fontSize = 44;
+        text.fontSize = Constants.BUSINESS_NAME_FONT_SIZE;
         text.fontStyle = FontStyle.Bold;
         text.alignment = TextAnchor.MiddleCenter;
         text.color = Color.white;
@@ -491,12 +491,12 @@ public class BusinessView
         rect.anchorMin = new Vector2(0, 1);
         rect.anchorMax = new Vector2(1, 1);
         rect.pivot = new Vector2(0.5f, 1);
-        rect.sizeDelta = new Vector2(0, 40);
+        rect.sizeDelta = new Vector2(0, Constants.CAPACITY_HEIGHT);
         rect.anchoredPosition = new Vector2(0, -58);
 
         var text = capacityObj.AddComponent<Text>();
         text.text = FormatCapacityString(business);
-        text.fontSize = 36;
+        text.fontSize = Constants.CAPACITY_FONT_SIZE;
         text.alignment = TextAnchor.MiddleCenter;
         text.color = Color.white;
         text.font = Constants.ArialFont;
@@ -510,8 +510,8 @@ public class BusinessView
         // Total shown is amount already laundering plus the remaining applied limit. For example,
         // 300 laundering with 700 left shows "$300 / $1000 (700 left)".
         var totalCapacity = business.currentLaunderTotal + business.appliedLaunderLimit;
-        var greenColor = "#5EFF5E";
-        var orangeColor = "#FFB85D";
+        var greenColor = Constants.COLOR_LIGHT_GREEN;
+        var orangeColor = Constants.COLOR_LIGHT_ORANGE;
 
         // When no limit remains the business is full, and both figures are drawn green. Orange
         // marks partially used capacity; an idle business colours only the remaining amount.
@@ -586,7 +586,7 @@ public class BusinessView
 
             var cachedOp = CreateOperationEntryCached(operation, i, parent, height);
             result.Add(cachedOp);
-            height += 50;
+            height += Constants.OPERATION_HEIGHT;
         }
 
         if (result.Count == 0)
@@ -594,7 +594,7 @@ public class BusinessView
             // A row with no operations still gets one 50-unit line so its height matches a
             // single-operation row. The placeholder is not cached and is never updated.
             CreatePlaceholderEntry(parent, height);
-            height += 50;
+            height += Constants.OPERATION_HEIGHT;
         }
 
         return result;
@@ -609,12 +609,12 @@ public class BusinessView
         rect.anchorMin = new Vector2(0, 1);
         rect.anchorMax = new Vector2(1, 1);
         rect.pivot = new Vector2(0.5f, 1);
-        rect.sizeDelta = new Vector2(0, 50);
+        rect.sizeDelta = new Vector2(0, Constants.OPERATION_HEIGHT);
         rect.anchoredPosition = new Vector2(0, -yOffset);
 
         var text = obj.AddComponent<Text>();
-        text.text = "No ongoing operations";
-        text.fontSize = 38;
+        text.text = Constants.NO_OPERATIONS_MESSAGE;
+        text.fontSize = Constants.OPERATION_FONT_SIZE;
         text.alignment = TextAnchor.MiddleCenter;
         text.color = Constants.PLACEHOLDER_TEXT_COLOR;
         text.font = Constants.ArialFont;
@@ -640,7 +640,7 @@ public class BusinessView
         rect.anchorMin = new Vector2(0, 1);
         rect.anchorMax = new Vector2(1, 1);
         rect.pivot = new Vector2(0.5f, 1);
-        rect.sizeDelta = new Vector2(0, 50);
+        rect.sizeDelta = new Vector2(0, Constants.OPERATION_HEIGHT);
         rect.anchoredPosition = new Vector2(0, -yOffset);
 
         Image? circleImage = null;
@@ -662,7 +662,7 @@ public class BusinessView
 
         var amountText = amountObj.AddComponent<Text>();
         amountText.text = $"${op.amount:F0}";
-        amountText.fontSize = 38;
+        amountText.fontSize = Constants.OPERATION_FONT_SIZE;
         amountText.alignment = TextAnchor.MiddleLeft;
         amountText.color = Color.white;
         amountText.font = Constants.ArialFont;
@@ -678,7 +678,7 @@ public class BusinessView
 
         var timeText = timeObj.AddComponent<Text>();
         timeText.text = FormatTimeString(hours, mins);
-        timeText.fontSize = 38;
+        timeText.fontSize = Constants.OPERATION_FONT_SIZE;
         timeText.alignment = TextAnchor.MiddleRight;
         timeText.color = Color.white;
         timeText.font = Constants.ArialFont;
@@ -701,8 +701,8 @@ public class BusinessView
         rect.anchorMin = new Vector2(0, 0.5f);
         rect.anchorMax = new Vector2(0, 0.5f);
         rect.pivot = new Vector2(0.5f, 0.5f);
-        rect.sizeDelta = new Vector2(40, 40);
-        rect.anchoredPosition = new Vector2(25, 0);
+        rect.sizeDelta = new Vector2(Constants.CIRCLE_SIZE, Constants.CIRCLE_SIZE);
+        rect.anchoredPosition = new Vector2(Constants.CIRCLE_LEFT_OFFSET, 0);
 
         CreateOutlineCircle(circleObj);
         CreateBackgroundCircle(circleObj);
@@ -780,8 +780,8 @@ public class BusinessView
         rect.anchorMin = new Vector2(1, 1);
         rect.anchorMax = new Vector2(1, 1);
         rect.pivot = new Vector2(1, 1);
-        rect.sizeDelta = new Vector2(48, 48);
-        rect.anchoredPosition = new Vector2(-4, -4);
+        rect.sizeDelta = new Vector2(Constants.PAUSE_ICON_SIZE, Constants.PAUSE_ICON_SIZE);
+        rect.anchoredPosition = new Vector2(-Constants.PAUSE_ICON_OFFSET, -Constants.PAUSE_ICON_OFFSET);
 
         iconImage = iconObj.AddComponent<Image>();
         iconImage.sprite = _pauseSprite;
@@ -798,8 +798,8 @@ public class BusinessView
         rect.anchorMin = new Vector2(0, 1);
         rect.anchorMax = new Vector2(0, 1);
         rect.pivot = new Vector2(0, 1);
-        rect.sizeDelta = new Vector2(48, 48);
-        rect.anchoredPosition = new Vector2(4, -4);
+        rect.sizeDelta = new Vector2(Constants.AUTO_ICON_SIZE, Constants.AUTO_ICON_SIZE);
+        rect.anchoredPosition = new Vector2(Constants.AUTO_ICON_OFFSET, -Constants.AUTO_ICON_OFFSET);
 
         var iconObj = new GameObject("Icon");
         iconObj.transform.SetParent(wrapperObj.transform, false);
