@@ -411,8 +411,7 @@ public partial class LaundryApp
                 // Assumes every pending amount is paid into the bank in full;
                 // CompleteOperationPatch credits op.amount at a rate of 1.
                 float estimated = onlineBalance + pendingProfit;
-                string pendingHex = App.Constants.COLOR_LIGHT_GREEN;
-                _ui.ExpectedBalanceText.text = $"{timeLeft} <color={pendingHex}>» ${estimated:N0}</color>";
+                _ui.ExpectedBalanceText.text = $"{timeLeft} <color={App.Constants.COLOR_LIGHT_GREEN}>» ${estimated:N0}</color>";
             }
             else
             {

@@ -23,30 +23,29 @@ public static class Settings
         // All entries share this one category, so they are stored and listed together under the
         // "LaundryApp" identifier.
         s_category = MelonPreferences.CreateCategory("LaundryApp", "Laundry App Settings");
-        var category = s_category;
 
-        ShowProgressCircle = category.CreateEntry("ShowProgressCircle", true,
+        ShowProgressCircle = s_category.CreateEntry("ShowProgressCircle", true,
             "Show Progress Circle",
             description: "Show a progress circle per business.");
-        ProgressCircleColorLerp = category.CreateEntry("ProgressCircleColorLerp", true,
+        ProgressCircleColorLerp = s_category.CreateEntry("ProgressCircleColorLerp", true,
             "Progress Circle Colored",
             description: "Color circles red-to-green by completion.");
-        ShowPauseIcon = category.CreateEntry("ShowPauseIcon", true,
+        ShowPauseIcon = s_category.CreateEntry("ShowPauseIcon", true,
             "Show Pause Icon",
             description: "Show a pause icon when laundering is paused at 4 AM.");
-        AutoCapAmount = category.CreateEntry("AutoCapAmount", false,
+        AutoCapAmount = s_category.CreateEntry("AutoCapAmount", false,
             "Auto-Cap Amount",
             description: "Pre-fill the max launderable amount.");
-        ShowBalanceSummary = category.CreateEntry("ShowBalanceSummary", true,
+        ShowBalanceSummary = s_category.CreateEntry("ShowBalanceSummary", true,
             "Show Balance Summary",
             description: "Show bank balance and expected balance after ops.");
         // This one flag gates both the five-game-minute trigger and the sleep-start trigger in
         // LaundryApp.
-        AutoLaunderMorning = category.CreateEntry("AutoLaunderMorning", false,
+        AutoLaunderMorning = s_category.CreateEntry("AutoLaunderMorning", false,
             "Auto-Launder",
             description: "Launder max cash into businesses every 5 min.");
         // When on, LaundryApp writes the extra subscribe, skip and manual-launder log lines.
-        DebugLogging = category.CreateEntry("DebugLogging", false,
+        DebugLogging = s_category.CreateEntry("DebugLogging", false,
             "Debug Logging",
             description: "Log extra info for troubleshooting.");
     }

@@ -175,12 +175,10 @@ public class BusinessView
 
     private static void UpdateOperationValues(CachedOperation cachedOp, LaunderingOperation op)
     {
-        var completionTime = op.completionTime_Minutes;
-        var minutesSinceStarted = op.minutesSinceStarted;
         // remainingMinutes is split into whole hours and leftover minutes with integer division.
         // For example, 135 remaining gives 2h 15m. If minutesSinceStarted exceeds completionTime
         // both parts go negative.
-        var remainingMinutes = completionTime - minutesSinceStarted;
+        var remainingMinutes = op.completionTime_Minutes - op.minutesSinceStarted;
 
         var hours = remainingMinutes / 60;
         var mins = remainingMinutes % 60;
@@ -202,8 +200,7 @@ public class BusinessView
         if (oldCached.Root != null)
             UnityEngine.Object.Destroy(oldCached.Root);
 
-        var newCached = BuildSingleBusiness(index, business);
-        _cachedBusinesses[index] = newCached;
+        _cachedBusinesses[index] = BuildSingleBusiness(index, business);
     }
 
     private void RepositionBusinesses()
@@ -441,12 +438,10 @@ public class BusinessView
             solidColors.fadeDuration = 0.1f;
             solidButton.colors = solidColors;
 
-            // Copies the index for the closure. Indices are fixed at build time and change only on
-            // rebuild.
-            var businessIndex = index;
+            // Indices are fixed at build time and change only on rebuild.
             solidButton.onClick.AddListener((Action)(() =>
             {
-                _onBusinessClicked(businessIndex);
+                _onBusinessClicked(index);
                 // Clears selection so the button's selectedColor tint does not stick after the
                 // tap.
                 EventSystem.current?.SetSelectedGameObject(null);
@@ -510,30 +505,28 @@ public class BusinessView
         // Total shown is amount already laundering plus the remaining applied limit. For example,
         // 300 laundering with 700 left shows "$300 / $1000 (700 left)".
         var totalCapacity = business.currentLaunderTotal + business.appliedLaunderLimit;
-        var greenColor = Constants.COLOR_LIGHT_GREEN;
-        var orangeColor = Constants.COLOR_LIGHT_ORANGE;
 
         // When no limit remains the business is full, and both figures are drawn green. Orange
         // marks partially used capacity; an idle business colours only the remaining amount.
         if (business.appliedLaunderLimit <= 0)
         {
-            var left = $"<color={greenColor}>${business.currentLaunderTotal:F0}</color>";
-            var right = $"<color={greenColor}>${totalCapacity:F0}</color>";
+            var left = $"<color={Constants.COLOR_LIGHT_GREEN}>${business.currentLaunderTotal:F0}</color>";
+            var right = $"<color={Constants.COLOR_LIGHT_GREEN}>${totalCapacity:F0}</color>";
             return left + " / " + right;
         }
 
         if (business.currentLaunderTotal > 0)
         {
-            var left = $"<color={orangeColor}>${business.currentLaunderTotal:F0}</color>";
+            var left = $"<color={Constants.COLOR_LIGHT_ORANGE}>${business.currentLaunderTotal:F0}</color>";
             var middle = $"${totalCapacity:F0}";
-            var right = $" (<color={orangeColor}>${business.appliedLaunderLimit:F0}</color> left)";
+            var right = $" (<color={Constants.COLOR_LIGHT_ORANGE}>${business.appliedLaunderLimit:F0}</color> left)";
             return left + " / " + middle + right;
         }
         else
         {
             var left = $"${business.currentLaunderTotal:F0}";
             var middle = $"${totalCapacity:F0}";
-            var right = $" (<color={greenColor}>${business.appliedLaunderLimit:F0}</color> left)";
+            var right = $" (<color={Constants.COLOR_LIGHT_GREEN}>${business.appliedLaunderLimit:F0}</color> left)";
             return left + " / " + middle + right;
         }
     }
@@ -558,8 +551,7 @@ public class BusinessView
         // Math.Max stops a zero completion time from dividing by zero. Progress is not clamped, so
         // overrun past completion yields a fill above 1, which Image clamps.
         var total = Math.Max(1, op.completionTime_Minutes);
-        var progress = op.minutesSinceStarted;
-        return (float)progress / total;
+        return (float)op.minutesSinceStarted / total;
     }
 
     private static Color GetProgressColor(float progress)
@@ -626,9 +618,7 @@ public class BusinessView
     private CachedOperation CreateOperationEntryCached(LaunderingOperation op, int index,
         GameObject parent, float yOffset)
     {
-        var completionTime = op.completionTime_Minutes;
-        var minutesSinceStarted = op.minutesSinceStarted;
-        var remainingMinutes = completionTime - minutesSinceStarted;
+        var remainingMinutes = op.completionTime_Minutes - op.minutesSinceStarted;
 
         var hours = remainingMinutes / 60;
         var mins = remainingMinutes % 60;

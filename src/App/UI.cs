@@ -308,9 +308,8 @@ namespace LaundryApp.App
         private void CreateBalanceSummaryRow()
         {
             BalanceSummaryRow = new GameObject("BalanceSummary");
-            var summaryObj = BalanceSummaryRow;
-            summaryObj.transform.SetParent(AppContainer.transform, false);
-            var summaryRt = summaryObj.AddComponent<RectTransform>();
+            BalanceSummaryRow.transform.SetParent(AppContainer.transform, false);
+            var summaryRt = BalanceSummaryRow.AddComponent<RectTransform>();
             summaryRt.anchorMin = new Vector2(0.08f, 0.75f);
             summaryRt.anchorMax = new Vector2(0.92f, 0.79f);
             summaryRt.offsetMin = Vector2.zero;
@@ -318,7 +317,7 @@ namespace LaundryApp.App
 
             // balance
             var balanceObj = new GameObject("BalanceText");
-            balanceObj.transform.SetParent(summaryObj.transform, false);
+            balanceObj.transform.SetParent(BalanceSummaryRow.transform, false);
             var balanceRt = balanceObj.AddComponent<RectTransform>();
             // The balance spans 0.03 to 0.4 of the row width and the expected balance spans 0.3 to
             // 0.97. They share the 0.3 to 0.4 region, and their left and right alignment keeps
@@ -339,7 +338,7 @@ namespace LaundryApp.App
 
             // expected balance
             var expectedObj = new GameObject("ExpectedBalanceText");
-            expectedObj.transform.SetParent(summaryObj.transform, false);
+            expectedObj.transform.SetParent(BalanceSummaryRow.transform, false);
             var expectedRt = expectedObj.AddComponent<RectTransform>();
             expectedRt.anchorMin = new Vector2(0.3f, 0f);
             expectedRt.anchorMax = new Vector2(0.97f, 1f);
@@ -448,14 +447,12 @@ namespace LaundryApp.App
                 texture.filterMode = FilterMode.Bilinear;
                 texture.wrapMode = TextureWrapMode.Clamp;
 
-                var sprite = Sprite.Create(
+                return Sprite.Create(
                     texture,
                     new Rect(0, 0, texture.width, texture.height),
                     new Vector2(0.5f, 0.5f),
                     100.0f
                 );
-
-                return sprite;
             }
             catch (Exception ex)
             {
