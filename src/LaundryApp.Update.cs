@@ -103,7 +103,7 @@ public partial class LaundryApp
         }
 
         // OnStartOperationClicked shows "..." for its 2-second cooldown; the label returns after it.
-        if (view.StartOperationButtonText != null && Time.time - _lastAddButtonClickTime >= 2.0f)
+        if (view.StartOperationButtonText != null && Time.time - _lastStartOperationTime >= 2.0f)
         {
             view.StartOperationButtonText.text = "Start";
         }

@@ -36,7 +36,7 @@ public partial class LaundryApp
     /// Starts at -2 so the 2-second cooldown in OnStartOperationClicked cannot block a first click
     /// made while Time.time is near 0.
     /// </summary>
-    private float _lastAddButtonClickTime = -2f;
+    private float _lastStartOperationTime = -2f;
 
     private readonly List<Business> _ownedBusinesses = new();
     private readonly Sprite _autoLaunderIcon = App.BusinessView.LoadEmbeddedSprite(App.Constants.AUTO_ICON_FILENAME);
@@ -268,7 +268,7 @@ public partial class LaundryApp
             var notifIcon = _autoLaunderIcon ?? moneyManager.LaunderingNotificationIcon;
 
             int operationsCount = 0;
-            float totalProfit = 0f;
+            float totalAmount = 0f;
             var debugParts = Settings.DebugLogging.Value ? new List<string>() : null;
 
             for (int i = 0; i < ownedBusinesses.Count; i++)
@@ -301,8 +301,7 @@ public partial class LaundryApp
                 business.HasChanged = true;
 
                 operationsCount++;
-                // This adds up the amounts started, not any profit.
-                totalProfit += amount;
+                totalAmount += amount;
 
                 if (varDb != null)
                 {
@@ -323,7 +322,7 @@ public partial class LaundryApp
 
             if (operationsCount > 0)
             {
-                Core.Instance.LoggerInstance.Msg($"auto-launder: started {operationsCount} operations, total=${totalProfit:F0}, time={currentTime}");
+                Core.Instance.LoggerInstance.Msg($"auto-launder: started {operationsCount} operations, total=${totalAmount:F0}, time={currentTime}");
             }
             else if (debugParts?.Count > 0)
             {
@@ -376,7 +375,7 @@ public partial class LaundryApp
         }
 
         // estimated balance after pending operations complete
-        float pendingProfit = 0f;
+        float pendingAmount = 0f;
         int maxMinutesRemaining = 0;
         var businesses = Business.OwnedBusinesses;
         if (businesses != null)
@@ -390,14 +389,14 @@ public partial class LaundryApp
                 {
                     var op = ops[j];
                     if (op == null) continue;
-                    pendingProfit += op.amount;
+                    pendingAmount += op.amount;
                     // The run that finishes last sets the time shown.
                     int remaining = op.completionTime_Minutes - op.minutesSinceStarted;
                     if (remaining > maxMinutesRemaining) maxMinutesRemaining = remaining;
                 }
             }
         }
-        bool hasPending = pendingProfit > 0f;
+        bool hasPending = pendingAmount > 0f;
 
         if (_ui.ExpectedBalanceText != null)
         {
@@ -410,7 +409,7 @@ public partial class LaundryApp
                 string timeLeft = hours > 0 ? $"{hours}h" : $"{minutes}m";
                 // Assumes every pending amount is paid into the bank in full;
                 // CompleteOperationPatch credits op.amount at a rate of 1.
-                float estimated = onlineBalance + pendingProfit;
+                float estimated = onlineBalance + pendingAmount;
                 _ui.ExpectedBalanceText.text = $"{timeLeft} <color={App.Constants.COLOR_LIGHT_GREEN}>» ${estimated:N0}</color>";
             }
             else
@@ -426,7 +425,7 @@ public partial class LaundryApp
 
         // Clicks within 2 seconds of the last successful start are ignored. Only a successful
         // start sets the timestamp, so rejected input never starts a cooldown.
-        if (Time.time - _lastAddButtonClickTime < 2.0f)
+        if (Time.time - _lastStartOperationTime < 2.0f)
         {
             if (view?.StartOperationButtonText != null)
                 view.StartOperationButtonText.text = "...";
@@ -482,7 +481,7 @@ public partial class LaundryApp
             moneyManager.ChangeCashBalance(-amount, true, true);
             business.StartLaunderingOperation(amount, 0);
 
-            _lastAddButtonClickTime = Time.time;
+            _lastStartOperationTime = Time.time;
 
             if (view?.StartOperationButtonText != null)
                 view.StartOperationButtonText.text = "...";
