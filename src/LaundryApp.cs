@@ -313,7 +313,7 @@ public partial class LaundryApp
 
                 Singleton<NotificationsManager>.Instance.SendNotification(
                     business.PropertyName,
-                    string.Concat("Auto-laundering <color=#16F01C>", MoneyManager.FormatAmount(amount), "</color>"),
+                    "Auto-laundering <color=#16F01C>" + MoneyManager.FormatAmount(amount) + "</color>",
                     notifIcon,
                     5f,
                     true
@@ -677,7 +677,7 @@ public static class CompleteOperationPatch
         {
             Singleton<NotificationsManager>.Instance.SendNotification(
                 __instance.PropertyName,
-                string.Concat("<color=#16F01C>", MoneyManager.FormatAmount(op.amount), "</color> Laundered"),
+                "<color=#16F01C>" + MoneyManager.FormatAmount(op.amount) + "</color> Laundered",
                 moneyManager.LaunderingNotificationIcon,
                 5f,
                 true

@@ -4,7 +4,6 @@ using UnityEngine.Events;
 using System;
 using System.Reflection;
 using MelonLoader;
-using LaundryApp.App;
 using Il2CppScheduleOne.UI.Phone;
 using Il2CppScheduleOne.DevUtilities;
 
